@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using Xunit;
 
 namespace CodeFort.Console.Tests
@@ -44,6 +45,29 @@ namespace CodeFort.Console.Tests
             string output = Run("/build", "nothere.codefort");
 
             Assert.StartsWith("Couldn't find project file: nothere.codefort\n\n" + UsageStart, output);
+        }
+
+        [Fact]
+        public void BuildShowsEachStatusLineOfTheMainApplication()
+        {
+            string projectFile = "Test" + Guid.NewGuid().ToString("N") + ".codefort";
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, projectFile), "one\ntwo\n");
+            try
+            {
+                string output = Run("/build", projectFile);
+
+                Assert.Equal(
+                    "CodeFort Console v1.0.0\n\n" +
+                    "Loading CodeFort...\n" +
+                    "Opening project " + projectFile + "\n" +
+                    "Reading " + projectFile + ": 2 lines\n" +
+                    "Finished " + projectFile + "\n",
+                    output);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(AppContext.BaseDirectory, projectFile));
+            }
         }
     }
 }
