@@ -26,8 +26,8 @@ namespace CodeFort.Console
             bool build = args.Any(a => a == "/build");
 
             // Check for project-file
-            var nonHelpArgs = args.Where(a => !a.StartsWith("/") && !a.StartsWith("-"));
-            string projectFile = nonHelpArgs.FirstOrDefault();
+            var nonSwitchArgs = args.Where(a => !a.StartsWith("/") && !a.StartsWith("-"));
+            string projectFile = nonSwitchArgs.FirstOrDefault();
             string projectPath = null;
             // Only the first argument not starting with '/' or '-' is taken as the project file; a
             // missing file leaves projectPath null.
